@@ -1,6 +1,7 @@
 using velneTo.DataAcessLayer;
 using velneTo.Services;
 using velneTo.View;
+using NLog;
 using System;
 using System.IO;
 using System.Linq;
@@ -183,7 +184,7 @@ public partial class App : System.Windows.Application
     /// is tried first. If its subscriptions fail to load, interactive login follows. If they load
     /// but no outbound subscription exists, the error is returned without logging in again.
     /// </summary>
-    private async Task<string> SignInAsync()
+    internal async Task<string> SignInAsync()
     {
         // Returns null if login is successful, otherwise returns an error message
         try

@@ -186,5 +186,25 @@ namespace velneTo.DataAcessLayer
                 throw;
             }
         }
+
+        public ContactRespoonseModel GetContactById(int id)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void AddContact(ContactRespoonseModel contact)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void UpdateContact(ContactRespoonseModel contact)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void DeleteContact(int id)
+        {
+            throw new NotSupportedException();
+        }
     }
 }

@@ -1,4 +1,3 @@
-using velneTo.Helper;
 using Microsoft.Win32;
 using System.Windows;
 using System.Windows.Controls;
