@@ -24,14 +24,14 @@ namespace velneTo.DataAcessLayer
         // Configure HttpClient for optimal performance
         private static readonly HttpClient _httpClient = new HttpClient
         {
-            BaseAddress = new Uri("https://barbican.platform.example/message-api/"),
+            BaseAddress = new Uri(SettingsService.Instance.MessageApiBaseUrl),
             Timeout = TimeSpan.FromSeconds(180) // 3 minutes timeout for file uploads
         };
 
         // Separate HttpClient for account API calls to avoid BaseAddress conflicts
         private static readonly HttpClient _accountHttpClient = new HttpClient
         {
-            BaseAddress = new Uri("https://barbican.platform.example/account-api/"),
+            BaseAddress = new Uri(SettingsService.Instance.AccountApiBaseUrl),
             Timeout = TimeSpan.FromSeconds(180) // 3 minutes timeout for API calls
         };
 

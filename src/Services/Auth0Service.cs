@@ -30,7 +30,7 @@ namespace velneTo.Services
             }
 
             // Drop parenthetical suffixes that reference the authentication host.
-            var withoutParens = Regex.Replace(message, @"\s*\([^)]*auth\.faxservice\.example[^)]*\)", string.Empty);
+            var withoutParens = Regex.Replace(message, $@"\s*\([^)]*{Regex.Escape(SettingsService.Instance.Auth0Domain)}[^)]*\)", string.Empty);
             // Replace any remaining bare URLs with a generic reference.
             var withoutUrls = Regex.Replace(withoutParens, @"https?://\S+", "server. ");
             return withoutUrls.Trim();
@@ -82,8 +82,8 @@ namespace velneTo.Services
             
             var options = new Auth0ClientOptions
             {
-                Domain = "auth.faxservice.example",
-                ClientId = "YOUR_AUTH0_CLIENT_ID",
+                Domain = SettingsService.Instance.Auth0Domain,
+                ClientId = SettingsService.Instance.Auth0ClientId,
                 RedirectUri = "efaxprint://callback",
                 PostLogoutRedirectUri = "efaxprint://callback",
                 Scope = "openid profile email"
@@ -109,7 +109,7 @@ namespace velneTo.Services
                 // Perform Auth0 login with audience parameter for API access
                 var extraParameters = new Dictionary<string, string>
                 {
-                    { "audience", "https://identity.faxplatform.example/api/v2/" }
+                    { "audience", SettingsService.Instance.Auth0Audience }
                 };
                 
                 var loginResult = await _auth0Client.LoginAsync(extraParameters);
