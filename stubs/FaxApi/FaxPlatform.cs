@@ -134,19 +134,13 @@ public class FaxPlatform
 public class FaxAccount
 {
     private readonly object _lock = new();
-    private readonly List<object> _subscriptions = new();
+    private readonly List<FaxSubscription> _subscriptions = new();
     private readonly List<FaxMessage> _messages = new();
-    private readonly HashSet<string> _activeOutbound = new();
     private DateTimeOffset _lastCreatedAt = DateTimeOffset.MinValue;
 
     public void AddSubscription(string subscriptionId, string status, string subscriptionType)
     {
-        lock (_lock)
-        {
-            _subscriptions.Add(new { subscriptionId, status, subscriptionType });
-            if (status == "ACTIVE" && subscriptionType == "FAX_OUTBOUND")
-                _activeOutbound.Add(subscriptionId);
-        }
+        lock (_lock) _subscriptions.Add(new FaxSubscription(subscriptionId, status, subscriptionType));
     }
 
     public IReadOnlyList<FaxMessage> Messages
@@ -154,14 +148,15 @@ public class FaxAccount
         get { lock (_lock) return _messages.ToList(); }
     }
 
-    internal List<object> Subscriptions()
+    internal List<FaxSubscription> Subscriptions()
     {
         lock (_lock) return _subscriptions.ToList();
     }
 
     internal bool HasActiveOutbound(string? subscriptionId)
     {
-        lock (_lock) return subscriptionId != null && _activeOutbound.Contains(subscriptionId);
+        lock (_lock) return _subscriptions.Any(s =>
+            s.SubscriptionId == subscriptionId && s.Status == "ACTIVE" && s.SubscriptionType == "FAX_OUTBOUND");
     }
 
     internal FaxMessage Add(CreateMessageRequest request)
@@ -222,6 +217,8 @@ public class FaxMessage
         lock (_tags) _tags.Add(new FaxTag(value, DateTimeOffset.UtcNow));
     }
 }
+
+public record FaxSubscription(string SubscriptionId, string Status, string SubscriptionType);
 
 public record FaxTag(string Value, DateTimeOffset AddedAt);
 
