@@ -144,6 +144,10 @@ public partial class App : System.Windows.Application
     {
         base.OnStartup(e);
 
+        // App_Startup has already called Shutdown when another instance owns the mutex.
+        if (!_isMainInstance)
+            return;
+
         // The splash is the main window while sign-in is awaited, so the application has an open
         // window during the wait.
         MainWindow = splashView = new SplashView();

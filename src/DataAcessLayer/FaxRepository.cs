@@ -373,6 +373,11 @@ namespace velneTo.DataAcessLayer
                 string pathTofile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
                             @"zenbeRex Print Driver\Print\InProcess.tif");
 
+                // The file is checked before the message is created, so a missing file leaves no
+                // message on the server without content.
+                if (!File.Exists(pathTofile))
+                    throw new FileNotFoundException("File to upload not found.", pathTofile);
+
                 // Null properties are left out of the create body.
                 var postOptions = new JsonSerializerOptions
                 {
@@ -433,12 +438,6 @@ namespace velneTo.DataAcessLayer
                     // skipped and the tag is still set.
                     if (artifact != null && !string.IsNullOrWhiteSpace(artifact.PresignedUrl))
                     {
-                        // The file is checked only once an upload URL exists. By then the message
-                        // has been created, so a missing file leaves it on the server without
-                        // content.
-                        if (!File.Exists(pathTofile))
-                            throw new FileNotFoundException("File to upload not found.", pathTofile);
-
                         // The whole file is loaded into memory so its exact length is sent with
                         // the PUT.
                         var fileBytes = await File.ReadAllBytesAsync(pathTofile).ConfigureAwait(false);
@@ -467,8 +466,8 @@ namespace velneTo.DataAcessLayer
                     // Finally set the send tag to mark the fax as ready (only if we have a MessageId)
                     if (!string.IsNullOrWhiteSpace(sendFaxResponse.MessageId))
                     {
-                        // A failure here is only logged and the method still returns Success, so a
-                        // fax can be reported as sent while never being marked ready.
+                        // A failure here is logged and rethrown, so the send is reported as failed
+                        // when the fax was never marked ready.
                         try
                         {
                             LoggingService.Debug(nameof(FaxRepository), operationId,
@@ -485,7 +484,7 @@ namespace velneTo.DataAcessLayer
                             LoggingService.Warning(nameof(FaxRepository), operationId,
                                 "Failed to set send tag for MessageId: {0}. Error: {1}",
                                 sendFaxResponse.MessageId, tagEx.Message);
-                            // Continue execution - fax was created, just tag failed
+                            throw;
                         }
                     }
 

@@ -26,6 +26,9 @@ namespace velneTo.ViewModel
         [NotifyPropertyChangedFor(nameof(FilteredContacts))]
         [NotifyPropertyChangedFor(nameof(TotalPages))]
         [NotifyPropertyChangedFor(nameof(PagedContacts))]
+        [NotifyPropertyChangedFor(nameof(PageNumbers))]
+        [NotifyPropertyChangedFor(nameof(CanGoToNextPage))]
+        [NotifyCanExecuteChangedFor(nameof(NextPageCommand))]
         private string _searchText = string.Empty;
 
         [ObservableProperty]
@@ -42,6 +45,9 @@ namespace velneTo.ViewModel
 
         [ObservableProperty]
         private bool _isEditDialogOpen;
+
+        [ObservableProperty]
+        private string _errorMessage = string.Empty;
 
         // Edit dialog properties
         [ObservableProperty]
@@ -62,8 +68,8 @@ namespace velneTo.ViewModel
         {
             _contactService = contactService;
             // Not awaited, so the constructor returns before the service call finishes and
-            // _allContacts fills in afterwards.
-            LoadSampleData();
+            // _allContacts fills in afterwards. LoadSampleData catches its own errors.
+            _ = LoadSampleData();
         }
 
         /// <summary>
@@ -110,7 +116,24 @@ namespace velneTo.ViewModel
 
         private async Task LoadSampleData()
         {
-            await GetContacts();
+            var correlationId = Guid.NewGuid().ToString();
+            try
+            {
+                await GetContacts();
+            }
+            catch (Exception ex)
+            {
+                LoggingService.Error(nameof(ContactsViewModel), correlationId, ex, "Failed to load contacts");
+                ErrorMessage = ex.Message;
+            }
+
+            // The view bound before the contacts arrived, so every derived property is raised.
+            OnPropertyChanged(nameof(FilteredContacts));
+            OnPropertyChanged(nameof(TotalPages));
+            OnPropertyChanged(nameof(PagedContacts));
+            OnPropertyChanged(nameof(PageNumbers));
+            OnPropertyChanged(nameof(CanGoToNextPage));
+            NextPageCommand.NotifyCanExecuteChanged();
         }
 
         public IEnumerable<ContactViewModel> FilteredContacts
@@ -274,7 +297,7 @@ namespace velneTo.ViewModel
         partial void OnSearchTextChanged(string value)
         {
             // If CurrentPage is already 1 this raises nothing, but SearchText's own notifications
-            // still refresh the paged list and page count.
+            // still refresh the paged list, page count, page buttons and Next.
             CurrentPage = 1; // Reset to first page on search
         }
 

@@ -30,10 +30,10 @@ namespace velneTo.ViewModel
         public HomeViewModel()
         {
 
-            // The Print folder must exist here, because the FileSystemWatcher constructor throws
-            // when its path is missing. Only Created is handled, so a document renamed into the
-            // folder does not trigger it.
-            printdrivertempFolderWatcher = new System.IO.FileSystemWatcher(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "zenbeRex Print Driver", "Print"), "*.TIF");
+            // The Print folder is created if missing, because the FileSystemWatcher constructor
+            // throws when its path is missing. Only Created is handled, so a document renamed into
+            // the folder does not trigger it.
+            printdrivertempFolderWatcher = new System.IO.FileSystemWatcher(Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "zenbeRex Print Driver", "Print")).FullName, "*.TIF");
             printdrivertempFolderWatcher.Created += PrintdrivertempFolderWatcher_Created;
             printdrivertempFolderWatcher.EnableRaisingEvents = true;
             printdrivertempFolderWatcher.NotifyFilter =

@@ -98,6 +98,12 @@ public partial class OutboxViewModel : BaseViewModel
             if (result is { Messages: { Count: 0 }, Errors: null })
             {
                 IsEmpty = true;
+                // Rows and paging from an earlier load are cleared.
+                FaxItems = new ObservableCollection<FaxItemViewModel>();
+                TotalCount = 0;
+                TotalPages = 1;
+                CurrentPage = 1;
+                BuildPageNumbers();
                 return;
             }
 
@@ -105,6 +111,7 @@ public partial class OutboxViewModel : BaseViewModel
             {
                 HasError = true;
                 ErrorMessage = string.Join(Environment.NewLine, result.Errors.Select(e => e.Code + "\n" + e.Message));
+                FaxItems = new ObservableCollection<FaxItemViewModel>();
                 return;
             }
 
@@ -131,7 +138,7 @@ public partial class OutboxViewModel : BaseViewModel
                     ? receivedOffset.Value.ToLocalTime()
                         .ToString("MM/dd/yyyy hh:mm:ss tt")
                         .Replace('-','/')
-                    : DateTime.Now.ToString("MM/dd/yyyy at hh:mm:ss tt").Replace('-','/');
+                    : DateTime.Now.ToString("MM/dd/yyyy 'at' hh:mm:ss tt").Replace('-','/');
 
                 mappedItems.Add(new FaxItemViewModel
                 {
@@ -153,7 +160,7 @@ public partial class OutboxViewModel : BaseViewModel
 
             LoggingService.Info("FaxRepository", logGuid, "Successfully retrieved {0} faxes", mappedItems.Count);
             
-            TotalCount = Convert.ToInt16(result.TotalCount);
+            TotalCount = Convert.ToInt32(result.TotalCount);
             // Rounds up and never goes below one page. 23 faxes at 5 per page gives 5 pages. 0
             // faxes gives 1 page.
             TotalPages = Math.Max(1, (int)Math.Ceiling((double)result.TotalCount!.Value / PageSize));

@@ -497,7 +497,7 @@ namespace velneTo.ViewModel
             try
             {
                 // The work is queued to run later on the UI thread. The catch below covers only
-                // the queuing, not what runs inside the lambda.
+                // the queuing; the file deletion inside the lambda catches its own errors.
                 App.Current.Dispatcher.BeginInvoke(() =>
                 {
                     // Clearing the collection keeps the same instance, so HasRecipients and
@@ -520,11 +520,18 @@ namespace velneTo.ViewModel
                        "zenbeRex Print Driver",
                        "Print");
 
-                        var files = Directory.GetFiles(printPath);
-
-                        foreach (var file in files)
+                        try
                         {
-                            File.Delete(file);
+                            var files = Directory.GetFiles(printPath);
+
+                            foreach (var file in files)
+                            {
+                                File.Delete(file);
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            LoggingService.Error(nameof(RecipientViewModel), correlationId, ex.Message);
                         }
                     }
                 });

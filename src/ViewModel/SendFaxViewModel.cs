@@ -79,13 +79,13 @@ namespace velneTo.ViewModel
             try
             {
 
-                StartTimer();
-
                 // Ignores a second call while a send is still in progress.
                 if (IsRunning)
                 {
                     return;
                 }
+
+                StartTimer();
 
                 IsProcessComplete = Visibility.Collapsed;
                 IsBusy = Visibility.Visible;
@@ -102,16 +102,15 @@ namespace velneTo.ViewModel
 
                 IsIndeterminate = true;
 
-                // This is read from the cache before the refresh below. If the first refresh
-                // succeeds, this value is used as is. It is looked up again only after a re-login.
-                var subscriptionId = (FaxRepository.CachedSubscriptions)?.FirstOrDefault(s =>
-                    string.Equals(s.Status, "ACTIVE", StringComparison.OrdinalIgnoreCase) &&
-                    string.Equals(s.SubscriptionType, "FAX_OUTBOUND", StringComparison.OrdinalIgnoreCase))?.SubscriptionId;
-
-
                 // If the refresh fails, the user gets one interactive sign-in and one more
                 // refresh. There is no further retry after that.
                 var subscriptionsRetrieved = await _faxService.GetSubscriptionsAsync();
+
+                // This is read from the cache after the refresh above. It is looked up again after
+                // a re-login.
+                var subscriptionId = (FaxRepository.CachedSubscriptions)?.FirstOrDefault(s =>
+                    string.Equals(s.Status, "ACTIVE", StringComparison.OrdinalIgnoreCase) &&
+                    string.Equals(s.SubscriptionType, "FAX_OUTBOUND", StringComparison.OrdinalIgnoreCase))?.SubscriptionId;
 
                 if (!subscriptionsRetrieved)
                 {
@@ -264,7 +263,7 @@ namespace velneTo.ViewModel
                         break;
                 }
 
-                if (sendFaxResult!.IsSuccess)
+                if (sendFaxResult?.IsSuccess == true)
                 {
                     StatusMessage = "Fax sent successfully.";
                     // Listeners tell outcomes apart by the flag: true here, false from RetrySend,
@@ -272,7 +271,12 @@ namespace velneTo.ViewModel
                     WeakReferenceMessenger.Default.Send(new SendingFaxProcessEndMessage(true));
                 }
                 else
-                    LoadFromError(sendFaxResult.Error);
+                    LoadFromError(sendFaxResult?.Error ?? new SendFaxErrorResponse
+                    {
+                        StatusMessage = "Failed",
+                        ErrorDetail = "No fax number to send to.",
+                        PossibleSolutions = new List<string> { "Add a recipient and try again" }
+                    });
                 
                 IsRunning = false;
                 IsIndeterminate = false;
@@ -281,6 +285,13 @@ namespace velneTo.ViewModel
             }
             catch (Exception e)
             {
+                LoggingService.Error(nameof(SendFaxViewModel), Guid.NewGuid().ToString(), e, "Error sending fax");
+                IsError = true;
+                StatusMessage = "Failed- Unexpected error occurred.";
+                ErrorMessage = e.Message;
+                PossibleSolutions.Clear();
+                IsRunning = false;
+                IsIndeterminate = false;
                 StopTimer();
             }
 
@@ -304,8 +315,8 @@ namespace velneTo.ViewModel
         }
 
         /// <summary>
-        /// Swaps the busy panel for the completion panel. Every path through SendFax calls
-        /// StartTimer first, so _timer is set here.
+        /// Swaps the busy panel for the completion panel. Every path through SendFax that gets
+        /// here has called StartTimer first, so _timer is set here.
         /// </summary>
         private void StopTimer()
         {

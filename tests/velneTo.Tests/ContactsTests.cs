@@ -1,5 +1,6 @@
 using velneTo.BusinessLogicLayer;
 using velneTo.DataAcessLayer;
+using velneTo.Model;
 using velneTo.ViewModel;
 using Xunit;
 
@@ -77,5 +78,51 @@ public class ContactsTests
         contacts.GoToPageCommand.Execute(3);
         contacts.GoToPageCommand.Execute(0);
         Assert.Equal(1, contacts.CurrentPage);
+
+        // A search typed on page 1 refreshes the page buttons and Next.
+        var changed = new List<string?>();
+        var nextChanged = 0;
+        contacts.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+        contacts.NextPageCommand.CanExecuteChanged += (_, _) => nextChanged++;
+        contacts.SearchText = "summit";
+        Assert.Equal(new[] { 1 }, contacts.PageNumbers);
+        Assert.Contains(nameof(ContactsViewModel.PageNumbers), changed);
+        Assert.Contains(nameof(ContactsViewModel.CanGoToNextPage), changed);
+        Assert.NotEqual(0, nextChanged);
+    }
+
+    /// <summary>Answers the contacts call when the test says.</summary>
+    private sealed class PendingContacts : IContactService
+    {
+        public TaskCompletionSource<List<ContactRespoonseModel>> Reply { get; } = new();
+        public Task<List<ContactRespoonseModel>> GetAllContacts() => Reply.Task;
+        public ContactRespoonseModel GetContactById(int id) => throw new NotSupportedException();
+        public void AddContact(ContactRespoonseModel contact) => throw new NotSupportedException();
+        public void UpdateContact(ContactRespoonseModel contact) => throw new NotSupportedException();
+        public void DeleteContact(int id) => throw new NotSupportedException();
+    }
+
+    [Fact]
+    public async Task Contacts_that_arrive_after_the_page_binds_are_shown_and_a_failed_load_says_so()
+    {
+        var service = new PendingContacts();
+        var contacts = new ContactsViewModel(service);
+        var changed = new List<string?>();
+        var nextChanged = 0;
+        contacts.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+        contacts.NextPageCommand.CanExecuteChanged += (_, _) => nextChanged++;
+
+        service.Reply.SetResult(await new ContactService(new ContactRepository()).GetAllContacts());
+        Assert.Equal(5, contacts.PagedContacts.Count());
+        Assert.Contains(nameof(ContactsViewModel.PagedContacts), changed);
+        Assert.Contains(nameof(ContactsViewModel.PageNumbers), changed);
+        Assert.Contains(nameof(ContactsViewModel.TotalPages), changed);
+        Assert.NotEqual(0, nextChanged);
+
+        var failing = new PendingContacts();
+        var empty = new ContactsViewModel(failing);
+        failing.Reply.SetException(new HttpRequestException("Contacts are unavailable"));
+        Assert.Contains("Contacts are unavailable", empty.ErrorMessage);
+        Assert.Empty(empty.PagedContacts);
     }
 }

@@ -76,6 +76,18 @@ public class FaxTests : IDisposable
         Assert.Equal(Document, sent.Document);
         Assert.Equal("application/tif", sent.MimeType);
         Assert.Contains(sent.Tags, t => t.Value == FaxPlatform.ReadyTag);
+
+        // A fax that can't be marked ready is not reported as sent.
+        TestSetup.FailWhen = r => r.Path.Value!.EndsWith("/tags");
+        try
+        {
+            Assert.False((await fax.SendFaxAsync(request)).IsSuccess);
+        }
+        finally
+        {
+            TestSetup.FailWhen = null;
+        }
+        Assert.DoesNotContain(account.Messages.Last().Tags, t => t.Value == FaxPlatform.ReadyTag);
     }
 
     [Fact]
@@ -88,12 +100,23 @@ public class FaxTests : IDisposable
         Assert.True((await fax.SendFaxAsync(BuildRequest("+12025550101"))).IsSuccess);
         Assert.True((await fax.SendFaxAsync(BuildRequest("+12025550102", "Contract"))).IsSuccess);
 
-        // Without the document the send fails once the message is created; marked ready, that
-        // message fails on the line.
+        // Without the document the send fails.
         File.Delete(TestSetup.DocumentPath);
-        var failed = await fax.SendFaxAsync(BuildRequest("+12025550103"));
-        Assert.False(failed.IsSuccess);
-        Assert.Contains("File to upload not found", failed.Error!.ErrorDetail);
+        var missing = await fax.SendFaxAsync(BuildRequest("+12025550103"));
+        Assert.False(missing.IsSuccess);
+        Assert.Contains("File to upload not found", missing.Error!.ErrorDetail);
+
+        // A message whose upload failed, marked ready, fails on the line.
+        File.WriteAllBytes(TestSetup.DocumentPath, Document);
+        TestSetup.FailWhen = r => r.Path.StartsWithSegments("/uploads");
+        try
+        {
+            Assert.False((await fax.SendFaxAsync(BuildRequest("+12025550103"))).IsSuccess);
+        }
+        finally
+        {
+            TestSetup.FailWhen = null;
+        }
         await new FaxRepository().SetSendTagAsync(account.Messages.Last().MessageId);
 
         var outbox = new OutboxViewModel(fax);
@@ -121,6 +144,50 @@ public class FaxTests : IDisposable
         await WhenLoaded(outbox);
         Assert.Equal(1, outbox.CurrentPage);
         Assert.Equal(new[] { "+1 (202) 555-0101", "+1 (202) 555-0102" }, outbox.FaxItems.Select(i => i.ToNumber));
+    }
+
+    /// <summary>Answers each outbox load with the page it holds.</summary>
+    private sealed class FixedPages : IFaxService
+    {
+        public GetFaxesResponseModel Page { get; set; } = new();
+        public SubscriptionsResponse Subscriptions => throw new NotSupportedException();
+        public Task<GetFaxesResponseModel> GetFaxesAsync(int pageNumber, int pageSize, string status, string search, string sortOrder) => Task.FromResult(Page);
+        public Task<SendFaxResult> SendFaxAsync(SendFaxRequestModel sendRequest) => throw new NotSupportedException();
+        public Task<bool> GetSubscriptionsAsync() => throw new NotSupportedException();
+    }
+
+    [Fact]
+    public async Task Outbox_counts_past_32767_faxes_and_an_empty_or_failed_load_clears_the_rows()
+    {
+        TestSetup.SignIn(Guid.NewGuid().ToString(), DateTimeOffset.Now.AddHours(1));
+        var rows = new GetFaxesResponseModel
+        {
+            Messages = new List<Message> { new() { DestinationFaxNumber = "+12025550101", CreatedAt = DateTimeOffset.Now } },
+            TotalCount = 40000
+        };
+        var faxes = new FixedPages { Page = rows };
+        var outbox = new OutboxViewModel(faxes);
+        await WhenLoaded(outbox);
+        Assert.False(outbox.HasError, outbox.ErrorMessage);
+        Assert.Equal(40000, outbox.TotalCount);
+        Assert.Equal(8000, outbox.TotalPages);
+        Assert.Single(outbox.FaxItems);
+
+        faxes.Page = new GetFaxesResponseModel { Messages = new List<Message>(), TotalCount = 0 };
+        await outbox.RefreshCommand.ExecuteAsync(null);
+        Assert.True(outbox.IsEmpty);
+        Assert.Empty(outbox.FaxItems);
+        Assert.Equal(1, outbox.TotalPages);
+        Assert.False(outbox.NextPageCommand.CanExecute(null));
+
+        // An error from the API leaves no rows of an earlier load beside it.
+        faxes.Page = rows;
+        await outbox.RefreshCommand.ExecuteAsync(null);
+        Assert.Single(outbox.FaxItems);
+        faxes.Page = new GetFaxesResponseModel { Errors = new List<ApiError> { new() { Code = "500", Message = "Server error" } } };
+        await outbox.RefreshCommand.ExecuteAsync(null);
+        Assert.True(outbox.HasError);
+        Assert.Empty(outbox.FaxItems);
     }
 
     [Fact]

@@ -2,6 +2,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using FaxApi;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using velneTo.Services;
 using Xunit;
 
@@ -14,6 +16,9 @@ internal static class TestSetup
 {
     /// <summary>The fax platform stand-in that the program's settings point at.</summary>
     internal static FaxPlatform Platform { get; } = new();
+
+    /// <summary>Requests that the stand-in answers with 503, as a failing server would.</summary>
+    internal static Func<HttpRequest, bool>? FailWhen { get; set; }
 
     /// <summary>
     /// Points LocalApplicationData at a fresh folder, starts the fax platform stand-in on
@@ -28,6 +33,13 @@ internal static class TestSetup
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder);
 
         var app = Platform.Build(new[] { "--urls", "http://127.0.0.1:0" });
+        app.Use(async (context, next) =>
+        {
+            if (FailWhen?.Invoke(context.Request) == true)
+                context.Response.StatusCode = StatusCodes.Status503ServiceUnavailable;
+            else
+                await next();
+        });
         app.StartAsync().GetAwaiter().GetResult();
         var url = app.Urls.First();
 
