@@ -286,10 +286,12 @@ namespace velneTo.ViewModel
             catch (Exception e)
             {
                 LoggingService.Error(nameof(SendFaxViewModel), Guid.NewGuid().ToString(), e, "Error sending fax");
-                IsError = true;
-                StatusMessage = "Failed- Unexpected error occurred.";
-                ErrorMessage = e.Message;
-                PossibleSolutions.Clear();
+                LoadFromError(new SendFaxErrorResponse
+                {
+                    StatusMessage = "Failed- Unexpected error occurred.",
+                    ErrorDetail = e.Message,
+                    PossibleSolutions = new List<string>()
+                });
                 IsRunning = false;
                 IsIndeterminate = false;
                 StopTimer();
